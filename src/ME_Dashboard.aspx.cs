@@ -1,4 +1,3 @@
-using Kaseya.Model.ApiInterface;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,13 +5,7 @@ using System.Web;
 using System.IO;
 using System.Text.RegularExpressions;
 
-using Kaseya.Process;
-using Kaseya.Util;
-using SOLVEREN.Kaseya;
 
-using Kaseya.Security;
-using EraWCFConnector.Protocol;
-using EraApiWrapper;
 using System.Security.AccessControl;
 
 namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN

@@ -256,7 +256,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 {
                     setNodeValue(xmlConfig, tmpScannerNode_win_ui, tmpScannerNode_win_ui.SelectSingleNode("NODE[@NAME='LockPassword']"), "LockPassword", "0", "DWORD");
                 }
-                else
+                else if (!dict.ContainsKey("win_ui_LockPassword") || dict["win_ui_LockPassword"] != "*******")
                 {
                     setNodeValue(xmlConfig, tmpScannerNode_win_ui, tmpScannerNode_win_ui.SelectSingleNode("NODE[@NAME='LockPassword']"), "LockPassword", "", "DWORD");
                 }
@@ -370,7 +370,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                     if (taskNode == null) {
                         XmlElement scheduledTask = xmlConfig.CreateElement("TASK");
                         schedSubNode.AppendChild(scheduledTask);
-                        taskNode = schedSubNode.SelectSingleNode("TASK");
+                        taskNode = scheduledTask;
                     }                   
                 } else
                 {

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN.SE_Profiles_Save" %>

@@ -12,7 +12,7 @@
             <button type="button" onclick="callPage('startScan', { clientIDs: ticked('clientSelect') }, reloadIf(1))">Scan</button>
             <button type="button" onclick="callPage('startUpdate', { clientIDs: ticked('clientSelect') }, reloadIf(1))">Update</button>
             <asp:DropDownList ID="ddl_config" runat="server" />
-            <button type="button" onclick="callPage('ApplyConfig', { clientIDs: ticked('clientSelect'), profileID: val('ddl_config') }, reloadIf(1))">Apply configuration</button>
+            <button type="button" onclick="callPage('ApplyConfig', { clientIDs: ticked('clientSelect'), profileID: val('ddl_config') }, function (answer) { if (answer == 1) callPage('refreshClientData', {}, reloadIf('1')); else show('result', 'Failed: ' + answer); })">Apply configuration</button>
             <button type="button" onclick="callPage('refreshClientData', {}, reloadIf('1'))">Refresh</button>
             <span id="result"></span>
         </div>

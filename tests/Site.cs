@@ -76,14 +76,15 @@ namespace Security.Tests
         public static string EditorBody(string html, string cls, bool encodeAll)
         {
             var pairs = new List<string>();
-            foreach (Match field in Regex.Matches(html, "<(input|select)\\b([^>]*)>(?:(.*?)</select>)?", RegexOptions.Singleline))
+            foreach (Match field in Regex.Matches(html, "<input\\b([^>]*)>|<select\\b([^>]*)>(.*?)</select>", RegexOptions.Singleline))
             {
-                string attributes = field.Groups[2].Value, name = Attribute(attributes, "name"), value = Attribute(attributes, "value") ?? "";
+                string attributes = field.Groups[1].Value + field.Groups[2].Value, name = Attribute(attributes, "name"), value = Attribute(attributes, "value") ?? "";
                 if (!attributes.Contains("class=\"" + cls + "\"") || name == null) continue;
-                if (field.Groups[1].Value == "select")
+                if (field.Groups[2].Success)
                 {
-                    Match option = Regex.Match(field.Groups[3].Value, "<option(?: value=\"([^\"]*)\")?[^>]*\\bselected\\b[^>]*>([^<]*)");
-                    value = !option.Success ? "" : option.Groups[1].Success ? option.Groups[1].Value : option.Groups[2].Value;
+                    var options = Regex.Matches(field.Groups[3].Value, "<option(?: value=\"([^\"]*)\")?([^>]*)>([^<]*)");
+                    Match option = options.FirstOrDefault(o => Regex.IsMatch(o.Groups[2].Value, "\\bselected\\b")) ?? options.First();
+                    value = option.Groups[1].Success ? option.Groups[1].Value : option.Groups[3].Value;
                 }
                 else if (Attribute(attributes, "type") == "checkbox")
                 {

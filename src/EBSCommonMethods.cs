@@ -32,9 +32,8 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 connection.Connect(settings.Rows[0]["ServerAddress"].ToString(), Convert.ToInt32(settings.Rows[0]["ServerPort"]), settings.Rows[0]["ServerPassword"].ToString());
                 return true;
             }
-            catch (Exception ex)
+            catch
             {
-                writeLog("ERROR: " + ex.Message);
                 return false;
             }
         }

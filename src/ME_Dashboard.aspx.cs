@@ -5,7 +5,6 @@ using System.Web;
 using System.IO;
 using System.Text.RegularExpressions;
 
-
 using System.Security.AccessControl;
 
 namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN

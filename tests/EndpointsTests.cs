@@ -13,13 +13,6 @@ namespace Security.Tests
     {
         private const string Page = "ME_Endpoints.aspx";
 
-        private static HttpClient Refreshed()
-        {
-            var browser = Site.Browser();
-            Assert.Equal("1", browser.Call(Page, "refreshClientData", new { }).GetString());
-            return browser;
-        }
-
         // The agents' display names in the grid, in order.
         private static List<string> Agents(string html) =>
             Regex.Matches(html, @"<td>([\w-]+\.(?:sales|office))</td>").Select(m => m.Groups[1].Value).ToList();
@@ -36,7 +29,7 @@ namespace Security.Tests
         {
             AddProfile("Office policy", 2);
             AddProfile("Other scope policy", 9);
-            string html = Refreshed().Page(Page);
+            string html = Site.Refreshed(Page, "refreshClientData").Page(Page);
             Assert.Equal(new[] { "pc-sales-01.sales", "pc-sales-02.sales", "srv-files.office" }, Agents(html));
             Assert.Contains("<td>192.0.2.11</td>", html);
             Assert.Contains("General/go_login.gif", html);
@@ -50,7 +43,7 @@ namespace Security.Tests
         public void TheMachineAndGroupFiltersKeepOtherAgentsOut()
         {
             Site.Sql("UPDATE dbo.appSession SET machineFilter = 'pc-*'");
-            Assert.Equal(new[] { "pc-sales-01.sales", "pc-sales-02.sales" }, Agents(Refreshed().Page(Page)));
+            Assert.Equal(new[] { "pc-sales-01.sales", "pc-sales-02.sales" }, Agents(Site.Refreshed(Page, "refreshClientData").Page(Page)));
             Site.Sql("UPDATE dbo.appSession SET machineFilter = '', groupFilter = 'office'");
             Assert.Equal(new[] { "srv-files.office" }, Agents(Site.Browser().Page(Page)));
             Site.Sql("UPDATE dbo.appSession SET machineFilter = 'nothing-*'");
@@ -61,13 +54,13 @@ namespace Security.Tests
         public void ThePageShowsTheRowsOfTheAdminsPage()
         {
             Site.Sql("UPDATE dbo.appSession SET startRow = 2, rowPerPage = 1");
-            Assert.Equal(new[] { "pc-sales-02.sales" }, Agents(Refreshed().Page(Page)));
+            Assert.Equal(new[] { "pc-sales-02.sales" }, Agents(Site.Refreshed(Page, "refreshClientData").Page(Page)));
         }
 
         [Fact]
         public void AHeaderClickSortsAndASecondClickReverses()
         {
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshClientData");
             string html = browser.Page(Page);
             string once = browser.SortBy(Page, html, "gv_manageendpoints", "clientName");
             Assert.Equal(new[] { "srv-files.office", "pc-sales-02.sales", "pc-sales-01.sales" }, Agents(once));
@@ -79,7 +72,7 @@ namespace Security.Tests
         public void ScanUpdateAndConfigureReachTheRaServerForTheTickedClients()
         {
             int profile = AddProfile("Office policy", 2);
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshClientData");
             Assert.Equal(1, browser.Call(Page, "startScan", new { clientIDs = "1,3," }).GetInt32());
             Assert.Equal(1, browser.Call(Page, "startUpdate", new { clientIDs = "2," }).GetInt32());
             Assert.Equal(1, browser.Call(Page, "ApplyConfig", new { clientIDs = "1,2,", profileID = profile.ToString() }).GetInt32());
@@ -97,7 +90,7 @@ namespace Security.Tests
         public void TasksAndRefreshFailWhenTheRaServerIsUnreachable()
         {
             int profile = AddProfile("Office policy", 2);
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshClientData");
             File.Delete(Site.RaState);
             Assert.Equal(0, browser.Call(Page, "startScan", new { clientIDs = "1," }).GetInt32());
             Assert.Equal(0, browser.Call(Page, "startUpdate", new { clientIDs = "1," }).GetInt32());
@@ -124,7 +117,7 @@ namespace Security.Tests
         [Fact]
         public void ColumnDisplayStoresTheAdminsColumns()
         {
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshClientData");
             browser.Page(Page);
             browser.Call(Page, "ColumnDisplay", new { action = "set", values = new[] { "displayName", "clientName" } });
             Assert.Equal("displayName,clientName,", browser.Call(Page, "ColumnDisplay", new { action = "get" }).GetString());
@@ -135,7 +128,7 @@ namespace Security.Tests
         public void ClientSelectedShowsTheClientsDetailsEncoded()
         {
             Site.RaServer("<client clientID='1' clientName='pc-sales-01' productName='Endpoint &lt;Antivirus&gt;' />");
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshClientData");
             string details = browser.Call(Page, "clientSelected", new { clientID = "1" }).GetString();
             Assert.Contains("<td>pc-sales-01</td>", details);
             Assert.Contains("<td>Endpoint &lt;Antivirus&gt;</td>", details);
@@ -151,7 +144,7 @@ namespace Security.Tests
             Site.RaServer("<client clientID='1' clientName='pc-sales-01' /><client clientID='2' clientName='pc-sales-02' />" +
                 $"<license license_clients='4' license_expires='{Day(-10)}' /><license license_clients='5' license_expires='{Day(20)}' />" +
                 $"<license license_clients='25' license_expires='{Day(365)}' />");
-            string html = Refreshed().Page(Page);
+            string html = Site.Refreshed(Page, "refreshClientData").Page(Page);
             Assert.Contains("Full Available (Purchased not applied):</label>28<br />", html);
             Assert.Contains("Applied:</label>2<br />", html);
             Assert.Contains("Expired Licenses:</label>4<br />", html);

@@ -47,6 +47,14 @@ namespace Security.Tests
         public static HttpClient Browser() =>
             new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(Url + "/SOLVEREN/") };
 
+        // A browser whose first call refreshes the data from the RA server.
+        public static HttpClient Refreshed(string page, string method)
+        {
+            var browser = Browser();
+            Assert.Equal("1", browser.Call(page, method, new { }).GetString());
+            return browser;
+        }
+
         public static string Page(this HttpClient browser, string page) => browser.GetStringAsync(page).Result;
 
         // A page method, as the pages' script calls it: POST Page.aspx/Method with JSON, answering {"d": result}.

@@ -18,13 +18,6 @@ namespace Security.Tests
             "<threat clientID='1' clientName='pc-sales-01' dateOccurred='2026-12-11 09:00:00' threatName='Charlie' />" +
             "<threat clientID='4' clientName='laptop-x' dateOccurred='2026-12-13 09:00:00' threatName='Outsider' />";
 
-        private static HttpClient Refreshed()
-        {
-            var browser = Site.Browser();
-            Assert.Equal("1", browser.Call(Page, "refreshThreatData", new { }).GetString());
-            return browser;
-        }
-
         private static List<string> Threats(string html) =>
             Regex.Matches(html, @"<td>(Alpha|Bravo|Charlie|Delta|Outsider)</td>").Select(m => m.Groups[1].Value).ToList();
 
@@ -32,7 +25,7 @@ namespace Security.Tests
         public void OpenListsTheFilteredAgentsThreatsNewestFirstWithIcons()
         {
             Site.RaServer(Log);
-            string html = Refreshed().Page(Page);
+            string html = Site.Refreshed(Page, "refreshThreatData").Page(Page);
             Assert.Equal(new[] { "Bravo", "Charlie", "Alpha" }, Threats(html));
             Assert.Contains("General/stop_offline.gif", html);
             Assert.Contains("<td>pc-sales-01.sales</td>", html);
@@ -45,14 +38,14 @@ namespace Security.Tests
         public void AnEmptyLogSaysNoThreatsFound()
         {
             Site.RaServer("<client clientID='1' clientName='pc-sales-01' />");
-            Assert.Equal("No threats found", Refreshed().Page(Page));
+            Assert.Equal("No threats found", Site.Refreshed(Page, "refreshThreatData").Page(Page));
         }
 
         [Fact]
         public void AHeaderClickSortsAndASecondClickReverses()
         {
             Site.RaServer(Log);
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshThreatData");
             string once = browser.SortBy(Page, browser.Page(Page), "gv_threats", "threatName");
             Assert.Equal(new[] { "Alpha", "Bravo", "Charlie" }, Threats(once));
             string twice = browser.SortBy(Page, once, "gv_threats", "threatName");
@@ -63,7 +56,7 @@ namespace Security.Tests
         public void ARefreshShowsTheNewEntriesAndFailsWhenTheRaServerIsUnreachable()
         {
             Site.RaServer(Log);
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshThreatData");
             Assert.DoesNotContain("Delta", browser.Page(Page));
             Site.RaServer(Log.Replace("Alpha", "Delta"));
             Assert.Equal("1", browser.Call(Page, "refreshThreatData", new { }).GetString());
@@ -76,7 +69,7 @@ namespace Security.Tests
         [Fact]
         public void ColumnDisplayStoresTheAdminsThreatColumns()
         {
-            var browser = Refreshed();
+            var browser = Site.Refreshed(Page, "refreshThreatData");
             browser.Page(Page);
             browser.Call(Page, "ColumnDisplay", new { action = "set", values = new[] { "threatName", "Date Occurred" } });
             Assert.Equal("threatName,Date Occurred,", browser.Call(Page, "ColumnDisplay", new { action = "get" }).GetString());

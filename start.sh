@@ -26,8 +26,8 @@ GRANT ALL ON ALL TABLES IN SCHEMA dbo, tree, solveren TO kaseya;
 GRANT ALL ON ALL SEQUENCES IN SCHEMA solveren TO kaseya;
 INSERT INTO solveren.ServerSettings (ServerAddress, ServerPort, ServerPassword) VALUES ('localhost', 2846, '');"
 
-# The RA server stand-in's state (see stubs/EraApiWrapper.cs)
-[ -f src/App_Data/ra-server.xml ] || cp stubs/ra-server.xml src/App_Data/ra-server.xml
+# The RA server stand-in starts from its sample state (see stubs/EraApiWrapper.cs)
+cp stubs/ra-server.xml src/App_Data/ra-server.xml
 
 nohup fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:"$FASTCGI_PORT" > "$RUN_DIR/fastcgi.log" 2>&1 &
 echo $! > "$RUN_DIR/fastcgi.pid"

@@ -19,7 +19,7 @@ namespace com.calsabex.era.api.Structures
 {
     public static class Api
     {
-        public enum Era_ScanProfile { ERA_SCAN_PROFILE_SMART, ERA_SCAN_PROFILE_DEEP }
+        public enum Era_ScanProfile { ERA_SCAN_PROFILE_SMART }
         public enum Era_Target_Windows { ERA_TARGET_LOCAL_DRIVES, ERA_TARGET_REMOVABLE_MEDIA, ERA_TARGET_OPTICAL_MEDIA, ERA_TARGET_SHARED_FOLDERS, ERA_TARGET_PATH }
         public enum Era_Target_Mobile { ERA_TARGET_LOCAL_MEMORY }
     }

@@ -113,26 +113,24 @@ namespace Security.Tests
 
         public static void Sql(string sql, params object[] values) => Scalar(sql, values);
 
-        // SQL with its values as parameters @p0, @p1, ...
-        public static object Scalar(string sql, params object[] values)
-        {
-            using var connection = new NpgsqlConnection(Db);
-            connection.Open();
-            using var command = new NpgsqlCommand(sql, connection);
-            for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("p" + i, values[i]);
-            return command.ExecuteScalar();
-        }
+        public static object Scalar(string sql, params object[] values) => Query(sql, values, command => command.ExecuteScalar());
 
-        public static List<string> Column(string sql, params object[] values)
+        public static List<string> Column(string sql, params object[] values) => Query(sql, values, command =>
         {
-            using var connection = new NpgsqlConnection(Db);
-            connection.Open();
-            using var command = new NpgsqlCommand(sql, connection);
-            for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("p" + i, values[i]);
             using var reader = command.ExecuteReader();
             var result = new List<string>();
             while (reader.Read()) result.Add(reader.IsDBNull(0) ? null : reader.GetValue(0).ToString());
             return result;
+        });
+
+        // SQL with its values as parameters @p0, @p1, ...
+        private static T Query<T>(string sql, object[] values, Func<NpgsqlCommand, T> run)
+        {
+            using var connection = new NpgsqlConnection(Db);
+            connection.Open();
+            using var command = new NpgsqlCommand(sql, connection);
+            for (int i = 0; i < values.Length; i++) command.Parameters.AddWithValue("p" + i, values[i]);
+            return run(command);
         }
 
         // The RA server stand-in's state: its clients, threats and licences, and the tasks it has received.

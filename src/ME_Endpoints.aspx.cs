@@ -336,7 +336,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 string result = "";
                 result += "<label class='license'>Full Available (Purchased not applied):</label>" + (totalLicenses - licenses_used) + "<br />";
                 result += "<label class='license'>Applied:</label>" + licenses_used + "<br />";
-                result += "<label class='license'>Total (Purchased licenses minus expired):</label>" + (totalLicenses - expiredLicenses) + "<br /><br />";
+                result += "<label class='license'>Total (Purchased licenses minus expired):</label>" + totalLicenses + "<br /><br />";
                 result += "<label class='license'>Expired Licenses:</label>" + expiredLicenses + "<br />";
                 result += "<label class='license'>Expiring in the next 30 days:</label>" + expiring30Licenses + "<br />";
                 result += "<label class='license'>Expiring in the next 60 days:</label>" + expiring60Licenses + "<br />";

@@ -147,6 +147,7 @@ namespace Security.Tests
             string html = Site.Refreshed(Page, "refreshClientData").Page(Page);
             Assert.Contains("Full Available (Purchased not applied):</label>28<br />", html);
             Assert.Contains("Applied:</label>2<br />", html);
+            Assert.Contains("Total (Purchased licenses minus expired):</label>30<br />", html);
             Assert.Contains("Expired Licenses:</label>4<br />", html);
             Assert.Contains("Expiring in the next 30 days:</label>9<br />", html);
             Assert.Contains("Expiring in the next 90 days:</label>9<br />", html);

@@ -90,6 +90,15 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
             }
         }
 
+        // True when the signed-in admin's scope is granted the alert or profile: permissions is AlertProfilesPermissions
+        // (idColumn AlertID) or ConfigurationProfilesPermissions (idColumn ProfileID).
+        public static bool isInAdminScope(string permissions, string idColumn, object id)
+        {
+            return CommonsADOGateway.FillDataTable("SELECT " + idColumn + " FROM solveren." + permissions + " WHERE " + idColumn + " = @ID AND ScopeID = @ScopeID",
+                CommonsADOGateway.CreateParameter("@ID", DbType.Int32, ParameterDirection.Input, id),
+                CommonsADOGateway.CreateParameter("@ScopeID", DbType.Decimal, ParameterDirection.Input, ADOGateway.getAppSession().AdminScopeStr)).Rows.Count > 0;
+        }
+
         public static DataTable sortDataTable(DataTable dataTable, string column, string direction)
         {
             DataView view = new DataView(dataTable);

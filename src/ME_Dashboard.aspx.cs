@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Web;
 using System.IO;
@@ -85,7 +86,10 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                     return;
                 }
                 Kaseya.Model.Session.AppSession appSession = Kaseya.DataAccess.ADO.ADOGateway.getAppSession();
-                if (appSession.AdminId > 0)
+                //Only into one of the admin's own tabs
+                if (appSession.AdminId > 0 && Kaseya.Commons.DataAccess.ADO.ADOGateway.FillDataTable("SELECT tabID FROM solveren.DashboardTabs WHERE AdminID = @AdminID AND tabID = @tabID",
+                    Kaseya.Commons.DataAccess.ADO.ADOGateway.CreateParameter("@AdminID", DbType.Int32, ParameterDirection.Input, appSession.AdminId),
+                    Kaseya.Commons.DataAccess.ADO.ADOGateway.CreateParameter("@tabID", DbType.Int32, ParameterDirection.Input, tabNumber)).Rows.Count > 0)
                 {
                     Kaseya.DataAccess.ADO.ADOGateway.Execute(@"INSERT INTO solveren.DashboardParts (tabID,URL) VALUES (" + tabNumber + ",'" + URL + "')");
                 }

@@ -138,7 +138,9 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 string[] values = clientIDs.Split(',');
                 foreach (var mem in values)
                 {
-                    client.clientList.AddClient(clidList, Convert.ToUInt32(mem));
+                    uint clientID;
+                    if (!UInt32.TryParse(mem, out clientID)) { client.clientList.Delete(clidList); connection.Disconnect(); return 0; }
+                    client.clientList.AddClient(clidList, clientID);
                 }
                 IntPtr tp = task.taskParams.New();
                 task.taskParams.SetName(tp, "Scan Specified Endpoints");
@@ -208,7 +210,9 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 string[] values = clientIDs.Split(',');
                 foreach (var mem in values)
                 {
-                    client.clientList.AddClient(clidList, Convert.ToUInt32(mem));
+                    uint clientID;
+                    if (!UInt32.TryParse(mem, out clientID)) { client.clientList.Delete(clidList); connection.Disconnect(); return 0; }
+                    client.clientList.AddClient(clidList, clientID);
                 }
                 IntPtr tp = task.taskParams.New();
                 task.taskParams.SetName(tp, "Update Endpoints");
@@ -236,7 +240,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
         public static int ApplyConfig(string clientIDs, string profileID)
         {
             int profileNumber;
-            if (!int.TryParse(profileID, out profileNumber))
+            if (!int.TryParse(profileID, out profileNumber) || !EBSCommonMethods.isInAdminScope("ConfigurationProfilesPermissions", "ProfileID", profileNumber))
             {
                 return 0;
             }
@@ -251,7 +255,9 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 string[] values = clientIDs.Split(','); 
                 foreach (var mem in values)
                 {
-                    client.clientList.AddClient(clidList, Convert.ToUInt32(mem));
+                    uint clientID;
+                    if (!UInt32.TryParse(mem, out clientID)) { client.clientList.Delete(clidList); connection.Disconnect(); return 0; }
+                    client.clientList.AddClient(clidList, clientID);
                 }
                 IntPtr tp = task.taskParams.New();
                 task.taskParams.SetName(tp, "Configure Endpoints");

@@ -64,7 +64,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
         public static int CopyAlert(string alertID, string alertName, string alertDescription)
         {
             Int32 intAlertID;
-            if (!String.IsNullOrEmpty(alertName) && Int32.TryParse(alertID, out intAlertID))
+            if (!String.IsNullOrEmpty(alertName) && Int32.TryParse(alertID, out intAlertID) && EBSCommonMethods.isInAdminScope("AlertProfilesPermissions", "AlertID", intAlertID))
             {
                 DbParameter[] dbParameters =
             {
@@ -98,6 +98,10 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
 
             foreach (string id in idArray)
             {
+                if (!EBSCommonMethods.isInAdminScope("AlertProfilesPermissions", "AlertID", id))
+                {
+                    continue;
+                }
                 DbParameter[] dbParameters =
             {
                 Kaseya.Commons.DataAccess.ADO.ADOGateway.CreateParameter("@AlertID", DbType.Int32, ParameterDirection.Input, id)
@@ -113,7 +117,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
         public static string AlertSelected(string alertID)
         {
             Int32 intAlertID;
-            if (Int32.TryParse(alertID, out intAlertID))
+            if (Int32.TryParse(alertID, out intAlertID) && EBSCommonMethods.isInAdminScope("AlertProfilesPermissions", "AlertID", intAlertID))
             {
                 try
                 {

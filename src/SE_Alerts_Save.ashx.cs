@@ -17,7 +17,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
             string alertID = requestData["currentAlertID"];
             int intAlertID;
 
-            if (!String.IsNullOrEmpty(alertID) && alertID != "0" && Int32.TryParse(alertID, out intAlertID))
+            if (!String.IsNullOrEmpty(alertID) && alertID != "0" && Int32.TryParse(alertID, out intAlertID) && EBSCommonMethods.isInAdminScope("AlertProfilesPermissions", "AlertID", intAlertID))
             {
                 string tgr_threatDetected = (!String.IsNullOrEmpty(tryGetValue(requestData, "tgr_threatDetected"))) ? "1" : "0";
                 string tgr_threatDetectedNotCleaned = (!String.IsNullOrEmpty(tryGetValue(requestData, "tgr_threatDetectedNotCleaned"))) ? "1" : "0";
@@ -70,7 +70,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 string[] keyValuePair = tempValue.Split('=');
                 if (keyValuePair.Length >= 2)
                 {
-                    toReturn.Add(keyValuePair[0], HttpUtility.UrlDecode(keyValuePair[1]));
+                    toReturn[keyValuePair[0]] = HttpUtility.UrlDecode(keyValuePair[1]);
                 }
             }
 

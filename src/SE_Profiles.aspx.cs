@@ -50,7 +50,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
             if (profiles.Length >= 1)
             {
                 int iSourceID;
-                if (!int.TryParse(profiles[0], out iSourceID))
+                if (!int.TryParse(profiles[0], out iSourceID) || !EBSCommonMethods.isInAdminScope("ConfigurationProfilesPermissions", "ProfileID", iSourceID))
                 {
                     return 0;
                 }
@@ -103,6 +103,10 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
 
             foreach (string profile in profiles)
             {
+                if (!EBSCommonMethods.isInAdminScope("ConfigurationProfilesPermissions", "ProfileID", profile))
+                {
+                    continue;
+                }
                 DbParameter[] Params =
                 {
                     CommonsADOGateway.CreateParameter("@ProfileID", DbType.Int32, ParameterDirection.Input, profile)
@@ -124,7 +128,8 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
         [WebMethod]
         public static int CreateProfile(string profileName, string profileDescription, string filePath)
         {
-            if (!string.IsNullOrEmpty(profileName))
+            //Only a file in the profiles folder (where the uploader puts it) is taken
+            if (!string.IsNullOrEmpty(profileName) && Path.GetDirectoryName(Path.GetFullPath(filePath)) == Path.GetFullPath(HttpContext.Current.Server.MapPath("~/SOLVEREN/profiles")))
             {
                 //Get Session
                 AppSession sess = ADOGateway.getAppSession();
@@ -174,9 +179,10 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 byte[] fileContent = System.Text.Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<SOLVEREN />");
 
                 //Create file on disk with the basic profile info
-                FileStream file = new FileStream(sPath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
-                file.Write(fileContent, 0, fileContent.Length);
-                file.Close();
+                using (FileStream file = new FileStream(sPath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
+                {
+                    file.Write(fileContent, 0, fileContent.Length);
+                }
 
 
                 //Add the profile to the database
@@ -216,7 +222,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
             if (EBSCommonMethods.eraConnect())
             {
                 int iProfileID;
-                if (!int.TryParse(profileID, out iProfileID))
+                if (!int.TryParse(profileID, out iProfileID) || !EBSCommonMethods.isInAdminScope("ConfigurationProfilesPermissions", "ProfileID", iProfileID))
                 {
                     connection.Disconnect();
                     return -3;
@@ -254,6 +260,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                     }
                     //Clean up!
                     task.taskParams.Delete(taskParamsInstance);
+                    client.clientList.Delete(clientListInstance);
                     connection.Disconnect();
 
                     if (!bError) { 
@@ -266,6 +273,8 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 }
                 else
                 {
+                    client.clientList.Delete(clientListInstance);
+                    connection.Disconnect();
                     return 1; //No endpoints use this profile
                 }
             }

@@ -29,12 +29,12 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
             XmlDocument xmlConfig = new XmlDocument();
             xmlConfig.XmlResolver = null; // Do not resolve external entities
             string strProfilePath = ADOGateway.ExecuteScalarString("SELECT TOP 1 ProfilePath FROM solveren.ConfigurationProfiles WHERE ID = '" + strID.Replace("'", "''") + "'");
-            if (!string.IsNullOrEmpty(strProfilePath))
+            if (!string.IsNullOrEmpty(strProfilePath) && EBSCommonMethods.isInAdminScope("ConfigurationProfilesPermissions", "ProfileID", strID))
             {
                 try { xmlConfig.Load(strProfilePath); }
-                catch { return; } // Ensure file is loaded before any other operations occur
+                catch { context.Response.Write("{\"d\":\"error\"}"); return; } // Ensure file is loaded before any other operations occur
             }
-            else { return; } // Don't do anything if you can't get the profile path.
+            else { context.Response.Write("{\"d\":\"error\"}"); return; } // Don't do anything if you can't get the profile path of one of the admin's profiles.
 
 
             XmlWriterSettings settings = new XmlWriterSettings();
@@ -328,7 +328,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                         XmlElement exclusionNode_Flags = xmlConfig.CreateElement("NODE");
                         exclusionNode_Flags.SetAttribute("NAME", "Flags");
                         exclusionNode_Flags.SetAttribute("TYPE", "DWORD");
-                        exclusionNode_Flags.SetAttribute("Flags", "0");
+                        exclusionNode_Flags.SetAttribute("VALUE", "0");
 
                         exclusionNode.AppendChild(exclusionNode_FullPath);
                         exclusionNode.AppendChild(exclusionNode_Inflitration);
@@ -620,11 +620,11 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
 
             foreach (string param in all_params)
             {
-                String[] param_parts = param.Split('=');
+                String[] param_parts = param.Split(new[] { '=' }, 2);
                 if (param_parts.Length >= 2)
                 {
-                    param_parts[1] = formatData(param_parts[0], param_parts[1]);
-                    tmp.Add(param_parts[0], param_parts[1]);
+                    param_parts[1] = formatData(param_parts[0], HttpUtility.UrlDecode(param_parts[1]));
+                    tmp[param_parts[0]] = param_parts[1];
                 }
             }
             return tmp; // purely supporting data in dict, this will allow you to access data in dict validate by field key
@@ -658,10 +658,9 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 case "win_rtfs_ScanObjectTimeout":
                     keyValue = EBSCommonMethods.stringToHexConfigValue(keyValue);
                     break;
-                // Handle Urlencoded Value
+                // Urlencoded values: decoded with every other value in buildFromPost
                 case "win_lg_CloudMail":
                 case "win_lg_CloudExclude":
-                    keyValue = HttpContext.Current.Server.UrlDecode(keyValue);
                     break;
                 // Handle Hex values
                 case "win_ra_RAClientInterval":
@@ -694,10 +693,9 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 case "mac_rtfs_av_scan_archive_timeout":
                     keyValue = EBSCommonMethods.encodeConfigValue(keyValue);
                     break;
-                // OSX LiveGrid, url encoded
+                // OSX LiveGrid, url encoded: decoded with every other value in buildFromPost
                 case "mac_lg_user_mail":
                 case "mac_lg_samples_exclude":
-                    keyValue = HttpContext.Current.Server.UrlDecode(keyValue);
                     break;
                 // OSX RemoteAdmin
                 case "mac_ra_racl_interval":

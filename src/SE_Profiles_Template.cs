@@ -46,9 +46,7 @@ public virtual string TransformText()
         Write(ToStringHelper.ToStringWithCulture(key));
         this.Write("\" name=\"");
         Write(ToStringHelper.ToStringWithCulture(key));
-        this.Write("\" ");
-        Write(ToStringHelper.ToStringWithCulture(kind == "u" ? "data-urlencode=\"1\" " : ""));
-        this.Write("value=\"");
+        this.Write("\" value=\"");
         Write(System.Net.WebUtility.HtmlEncode(ToStringHelper.ToStringWithCulture(displayValue(readValue(group, name), kind))));
         this.Write("\" />");
      } 
@@ -90,7 +88,7 @@ public virtual string TransformText()
 	public void loadConfig(string profileID)
 	{
 		int iProfileID;
-		if (!int.TryParse(profileID, out iProfileID))
+		if (!int.TryParse(profileID, out iProfileID) || !EBSCommonMethods.isInAdminScope("ConfigurationProfilesPermissions", "ProfileID", iProfileID))
 		{
 			return;
 		}
@@ -170,7 +168,7 @@ public virtual string TransformText()
 	private const string SubNode = "/PROFILES/NODE[@TYPE='SUBNODE']";
 
 	// The settings SE_Profiles_Save writes: key prefix, scanner or plugin, then name:kind, where the key is prefix + name and
-	// kind is c (0/1 tick box), t (text), u (URL-encoded text), h (DWORD number), b (BINARY number) or p (password).
+	// kind is c (0/1 tick box), t (text), h (DWORD number), b (BINARY number) or p (password).
 	private static readonly string[][] Settings = {
 		new[] { "win_ss_", "SCANNERS/SCANNER[@ID='1010102']", "UnsafeEnable:c UnwantedEnable:c AdvancedHeuristicsEnable:c ArchiveEnable:c MaxArchiveLevel:h MaxTempFileSize:h MaxScanFileSize:h ScanObjectTimeout:h CleanLevel:t" },
 		new[] { "win_od_", "SCANNERS/SCANNER[@ID='1010100']", "UnsafeEnable:c UnwantedEnable:c AdvancedHeuristicsEnable:c ArchiveEnable:c MaxArchiveLevel:h MaxTempFileSize:h MaxScanFileSize:h ScanObjectTimeout:h CleanLevel:t" },
@@ -181,13 +179,13 @@ public virtual string TransformText()
 		new[] { "win_http_", "SCANNERS/SCANNER[@ID='1030200']", "ArchiveEnable:c AdvancedHeuristicsEnable:c CleanLevel:t MaxArchiveLevel:h MaxTempFileSize:h MaxScanFileSize:h ScanObjectTimeout:h UnwantedEnable:c UnsafeEnable:c" },
 		new[] { "win_rtfs_", "PLUGINS/PLUGIN[@ID='1000101']", "DiskFloppy:c DiskLocal:c DiskNetwork:c ScanOpen:c ScanExecute:c ScanCreate:c Autostart:c" },
 		new[] { "win_rtfs_", "SCANNERS/SCANNER[@ID='1010101']", "ArchiveEnable:c AdvancedHeuristicsEnable:c CleanLevel:t MaxArchiveLevel:h MaxTempFileSize:h MaxScanFileSize:h ScanObjectTimeout:h UnwantedEnable:c UnsafeEnable:c" },
-		new[] { "win_lg_", "PLUGINS/PLUGIN[@ID='1000600']", "CloudEnabled:c CloudFlags:t CloudExclude:u CloudMail:u CloudTarget:t CloudLog:t" },
+		new[] { "win_lg_", "PLUGINS/PLUGIN[@ID='1000600']", "CloudEnabled:c CloudFlags:t CloudExclude:t CloudMail:t CloudTarget:t CloudLog:t" },
 		new[] { "win_ui_", "PLUGINS/PLUGIN[@ID='1000600']", "WUWarningLevel:t LockPassword:p IgnoreUserSettings:c ShowSplash:c ShowAlert:c SilentMode:c ShowDesktopAlert:c ShowBalloon:c ShowAlertStatus:c PlaySound:c" },
 		new[] { "win_pres_", "PLUGINS/PLUGIN[@ID='1000600']", "GamerModeFullScreenEnabled:c GamerModeTimeout:t" },
 		new[] { "win_ra_", "PLUGINS/PLUGIN[@ID='1000600']", "RAClientEnabled:c RAClientInterval:h RAClientServer:t RAClientPort:h RAClientPassword:p RAClientDisNonEncConn:c RAClientServerAlt:t RAClientPortAlt:h RAClientPasswordAlt:p RAClientDisNonEncConnAlt:c RAClientCustom:t" },
 		new[] { "mac_od_", "SCANNERS/SCANNER[@ID='2010100']", "av_scan_obj_files:c symlink:c av_scan_obj_mime:c av_scan_obj_mailbox:c av_scan_obj_archives:c av_scan_adv_heur:c av_scan_app_unwanted:c av_scan_app_unsafe:c av_clean_mode:t av_scan_archive_max_level:b av_scan_archive_max_size:b av_scan_archive_timeout:b" },
 		new[] { "mac_rtfs_", "SCANNERS/SCANNER[@ID='2010109']", "action_av:t av_scan_adv_heur:c av_scan_app_unwanted:c av_scan_app_unsafe:c av_clean_mode:t av_scan_archive_timeout:b av_scan_archive_max_level:b av_scan_archive_max_size:b" },
-		new[] { "mac_lg_", "PLUGINS/PLUGIN[@ID='2000120']", "samples_enabled:c samples_send_files:c samples_send_stats:c samples_send_target:t samples_exclude:u user_mail:u" },
+		new[] { "mac_lg_", "PLUGINS/PLUGIN[@ID='2000120']", "samples_enabled:c samples_send_files:c samples_send_stats:c samples_send_target:t samples_exclude:t user_mail:t" },
 		new[] { "mac_ra_", "PLUGINS/PLUGIN[@ID='2000120']", "racl_interval:b racl_server_addr:t racl_server_port:b racl_password:p racl_secure_enabled:c racl_alt_server_addr:t racl_alt_server_port:b racl_alt_password:p racl_alt_secure_enabled:c" },
 		new[] { "mac_ex_", "PLUGINS/PLUGIN[@ID='2000120']", "av_exclude:t" }
 	};

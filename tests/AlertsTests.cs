@@ -14,14 +14,21 @@ namespace Security.Tests
             return Convert.ToInt32(Site.Scalar("SELECT max(ID) FROM solveren.AlertProfiles"));
         }
 
+        // An alert profile granted to another scope only.
+        private static int Foreign()
+        {
+            int id = Convert.ToInt32(Site.Scalar("INSERT INTO solveren.AlertProfiles (Name) VALUES ('Other scope') RETURNING ID"));
+            Site.Sql("INSERT INTO solveren.AlertProfilesPermissions VALUES (@p0, 9)", id);
+            return id;
+        }
+
         private static string Open(int id) => Site.Browser().Call(Page, "AlertSelected", new { alertID = id.ToString() }).GetString();
 
         [Fact]
         public void OpenListsTheProfilesGrantedToTheAdminsScope()
         {
             Create("Mine");
-            int other = Convert.ToInt32(Site.Scalar("INSERT INTO solveren.AlertProfiles (Name) VALUES ('Other scope') RETURNING ID"));
-            Site.Sql("INSERT INTO solveren.AlertProfilesPermissions VALUES (@p0, 9)", other);
+            Foreign();
             string html = Site.Browser().Page(Page);
             string list = html.Substring(html.IndexOf("id=\"pa_alertList\""), html.IndexOf("id=\"pa_alertView\"") - html.IndexOf("id=\"pa_alertList\""));
             Assert.Contains("<td>Mine</td>", list);
@@ -40,7 +47,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void CopyAlertCopiesActionsTriggersGroupsAndGrants()
+        public void CopyAlertCopiesActionsTriggersGroupsAndGrantsOfTheAdminsOwn()
         {
             int source = Create("Source");
             Site.Sql("UPDATE solveren.AlertProfilesActions SET CreateAlarm = true, RunScriptID = 5001 WHERE AlertID = @p0", source);
@@ -49,6 +56,7 @@ namespace Security.Tests
             var browser = Site.Browser();
             Assert.Equal(1, browser.Call(Page, "CopyAlert", new { alertID = source.ToString(), alertName = "Copy", alertDescription = "" }).GetInt32());
             Assert.Equal(0, browser.Call(Page, "CopyAlert", new { alertID = "abc", alertName = "Copy", alertDescription = "" }).GetInt32());
+            Assert.Equal(0, browser.Call(Page, "CopyAlert", new { alertID = Foreign().ToString(), alertName = "Copy", alertDescription = "" }).GetInt32());
 
             int copy = Convert.ToInt32(Site.Scalar("SELECT ID FROM solveren.AlertProfiles WHERE Name = 'Copy'"));
             Assert.Equal("true,5001,3,sales,2", Site.Scalar(@"SELECT a.CreateAlarm || ',' || a.RunScriptID || ',' || t.DefinitionsOutOfDateDays || ',' || g.GroupName || ',' || p.ScopeID
@@ -57,16 +65,16 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void DeleteAlertRemovesEachListedProfileAndItsRows()
+        public void DeleteAlertRemovesEachListedProfileOfTheAdminsScopeAndItsRows()
         {
-            int first = Create("First"), second = Create("Second"), kept = Create("Kept");
+            int first = Create("First"), second = Create("Second"), kept = Create("Kept"), other = Foreign();
             Site.Sql("INSERT INTO solveren.AlertProfilesMachineGroup VALUES (@p0, 'sales')", first);
-            Assert.Equal(1, Site.Browser().Call(Page, "DeleteAlert", new { alertID = first + "," + second + "," }).GetInt32());
+            Assert.Equal(1, Site.Browser().Call(Page, "DeleteAlert", new { alertID = first + "," + second + "," + other + "," }).GetInt32());
             foreach (string table in new[] { "AlertProfilesActions", "AlertProfilesTriggers", "AlertProfilesMachineGroup", "AlertProfilesPermissions" })
             {
-                Assert.All(Site.Column("SELECT AlertID FROM solveren." + table), alert => Assert.Equal(kept.ToString(), alert));
+                Assert.All(Site.Column("SELECT AlertID FROM solveren." + table + " WHERE AlertID <> @p0", other), alert => Assert.Equal(kept.ToString(), alert));
             }
-            Assert.Equal(new[] { "Kept" }, Site.Column("SELECT Name FROM solveren.AlertProfiles"));
+            Assert.Equal(new[] { "Kept", "Other scope" }, Site.Column("SELECT Name FROM solveren.AlertProfiles ORDER BY ID"));
         }
 
         [Fact]
@@ -92,16 +100,17 @@ namespace Security.Tests
             Assert.DoesNotContain("elsewhere", editor);
             Assert.Equal(new[] { "office" }, Site.Column("SELECT GroupName FROM solveren.AlertProfilesMachineGroup"));
             Assert.Equal("Error loading alert data. Invalid Alert ID", Site.Browser().Call(Page, "AlertSelected", new { alertID = "x" }).GetString());
+            Assert.Equal("Error loading alert data. Invalid Alert ID", Open(Foreign()));
         }
 
         [Fact]
         public void SavingTheEditorStoresItsFieldsAndReopeningShowsThem()
         {
             int id = Create("Saved");
-            string body = Site.EditorBody(Open(id), "alertSettings", true)
+            string body = Site.EditorBody(Open(id), "alertSettings")
                 .Replace("tgr_outOfDateDays=7", "tgr_outOfDateDays=12").Replace("act_runScriptID=0", "act_runScriptID=5001")
                 .Replace("act_emailRecipientsAddress=", "act_emailRecipientsAddress=" + Uri.EscapeDataString("it's@b.c, d&e@f.g"))
-                + "&tgr_outOfDate=1&act_emailRecipients=1&grp_sales=sales";
+                + "&tgr_outOfDate=1&act_emailRecipients=1&grp_sales=sales&grp_sales=sales"; // a key posted twice is taken once
             Assert.Equal("1", Site.Browser().Post("SE_Alerts_Save.ashx", body));
 
             string editor = Open(id);
@@ -115,6 +124,7 @@ namespace Security.Tests
 
             Assert.Equal("Error while saving: Invalid Alert ID", Site.Browser().Post("SE_Alerts_Save.ashx", "currentAlertID=0&tgr_outOfDate=1"));
             Assert.Equal("Error while saving: Invalid Alert ID", Site.Browser().Post("SE_Alerts_Save.ashx", "currentAlertID=x"));
+            Assert.Equal("Error while saving: Invalid Alert ID", Site.Browser().Post("SE_Alerts_Save.ashx", "currentAlertID=" + Foreign() + "&tgr_outOfDate=1"));
         }
     }
 }

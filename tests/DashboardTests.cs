@@ -45,12 +45,13 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void AddPartAddsAPartToATabAndANonNumericTabAddsNothing()
+        public void AddPartAddsAPartToTheAdminsTabAndANonNumericOrAnotherAdminsTabAddsNothing()
         {
-            int tab = Tab(1, "Main");
+            int tab = Tab(1, "Main"), theirs = Tab(2, "Theirs");
             var browser = Site.Browser();
             browser.Call(Page, "addPart", new { tabId = tab.ToString(), URL = "dashparts/chart.aspx?a=1&b=2" });
             browser.Call(Page, "addPart", new { tabId = "first", URL = "dashparts/chart.aspx" });
+            browser.Call(Page, "addPart", new { tabId = theirs.ToString(), URL = "dashparts/chart.aspx" });
             Assert.Equal(new[] { tab + ":dashparts/chart.aspx?a=1&amp;b=2" }, Site.Column("SELECT tabID || ':' || URL FROM solveren.DashboardParts"));
         }
 

@@ -69,10 +69,11 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ScanUpdateAndConfigureReachTheRaServerForTheTickedClients()
+        public void ScanUpdateAndConfigureReachTheRaServerForTheTickedClientsWithTheScopesProfiles()
         {
-            int profile = AddProfile("Office policy", 2);
+            int profile = AddProfile("Office policy", 2), other = AddProfile("Other scope policy", 9);
             var browser = Site.Refreshed(Page, "refreshClientData");
+            Assert.Equal(0, browser.Call(Page, "ApplyConfig", new { clientIDs = "3,", profileID = other.ToString() }).GetInt32());
             Assert.Equal(1, browser.Call(Page, "startScan", new { clientIDs = "1,3," }).GetInt32());
             Assert.Equal(1, browser.Call(Page, "startUpdate", new { clientIDs = "2," }).GetInt32());
             Assert.Equal(1, browser.Call(Page, "ApplyConfig", new { clientIDs = "1,2,", profileID = profile.ToString() }).GetInt32());

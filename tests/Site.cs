@@ -80,8 +80,8 @@ namespace Security.Tests
         }
 
         // The editor's fields as its script posts them: named fields of the class in order; an unticked box is left
-        // out or sends its data-unchecked value; values URL-encoded when encodeAll is set or the field asks for it.
-        public static string EditorBody(string html, string cls, bool encodeAll)
+        // out or sends its data-unchecked value; values URL-encoded.
+        public static string EditorBody(string html, string cls)
         {
             var pairs = new List<string>();
             foreach (Match field in Regex.Matches(html, "<input\\b([^>]*)>|<select\\b([^>]*)>(.*?)</select>", RegexOptions.Singleline))
@@ -100,7 +100,7 @@ namespace Security.Tests
                     else if ((value = Attribute(attributes, "data-unchecked")) == null) continue;
                 }
                 value = WebUtility.HtmlDecode(value);
-                pairs.Add(name + "=" + (encodeAll || Attribute(attributes, "data-urlencode") != null ? Uri.EscapeDataString(value) : value));
+                pairs.Add(name + "=" + Uri.EscapeDataString(value));
             }
             return string.Join("&", pairs);
         }

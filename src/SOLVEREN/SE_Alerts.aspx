@@ -30,7 +30,7 @@
             </asp:GridView>
         </asp:Panel>
         <asp:Panel ID="pa_alertView" runat="server"></asp:Panel>
-        <button type="button" onclick="postSettings('SE_Alerts_Save.ashx', 'alertSettings', true, function (answer) { show('result', answer == '1' ? 'Saved' : answer); })">Save</button>
+        <button type="button" onclick="postSettings('SE_Alerts_Save.ashx', 'alertSettings', function (answer) { show('result', answer == '1' ? 'Saved' : answer); })">Save</button>
     </form>
 </body>
 </html>

@@ -33,7 +33,7 @@
             </asp:GridView>
         </asp:Panel>
         <asp:Panel ID="pa_profileView" runat="server"></asp:Panel>
-        <button type="button" onclick="postSettings('SE_Profiles_Save.ashx', 'profileSettings', false, function (answer) { show('result', answer); })">Save</button>
+        <button type="button" onclick="postSettings('SE_Profiles_Save.ashx', 'profileSettings', function (answer) { show('result', answer); })">Save</button>
     </form>
     <script>
         function uploadProfile() {

@@ -22,8 +22,8 @@ function ticked(cls) {
 }
 
 // Posts an editor's named fields as key=value pairs joined by &. An unticked box is left out, or sends its
-// data-unchecked value; values are URL-encoded when encodeAll is set or the field asks for it (data-urlencode).
-function postSettings(url, cls, encodeAll, done) {
+// data-unchecked value; values are URL-encoded.
+function postSettings(url, cls, done) {
     var pairs = [];
     Array.prototype.forEach.call(document.querySelectorAll('.' + cls), function (field) {
         var value = field.value;
@@ -32,7 +32,7 @@ function postSettings(url, cls, encodeAll, done) {
             if (!field.getAttribute('data-unchecked')) return;
             value = field.getAttribute('data-unchecked');
         }
-        pairs.push(field.name + '=' + (encodeAll || field.getAttribute('data-urlencode') ? encodeURIComponent(value) : value));
+        pairs.push(field.name + '=' + encodeURIComponent(value));
     });
     var request = new XMLHttpRequest();
     request.open('POST', url);

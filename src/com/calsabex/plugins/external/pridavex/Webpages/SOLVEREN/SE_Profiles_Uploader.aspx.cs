@@ -22,10 +22,10 @@ namespace com.calsabex.plugins.external.pridavex.Webpages.SOLVEREN
                 fileCollection[0].InputStream.Read(document, 0, (int)fileCollection[0].InputStream.Length);
 
                 String filePath = context.Server.MapPath("~/SOLVEREN/profiles/") + filename;
-                FileStream fs = new FileStream(filePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
-
-                fs.Write(document, 0, document.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(filePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
+                {
+                    fs.Write(document, 0, document.Length);
+                }
 
                 context.Response.ContentType = "text/plain";
 

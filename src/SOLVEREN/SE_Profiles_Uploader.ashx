@@ -1,1 +1,1 @@
-<%@ WebHandler Language="C#" Class="com.calsabex.plugins.external.pridavex.Webpages.SOLVEREN.SE_Profiles_Uploader" %>
+<%@ WebHandler Language="C#" Class="com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN.SE_Profiles_Uploader" %>

@@ -5,7 +5,7 @@ using System.Web.UI.WebControls;
 using System.IO;
 using System.Xml;
 
-namespace com.calsabex.plugins.external.pridavex.Webpages.SOLVEREN
+namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
 {
     public class SE_Profiles_Uploader : IHttpHandler
     {

@@ -28,8 +28,8 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN
                 Session.Add("sortDirection", "ASC");
             }
 
-            DataTable ok = ADOGateway.InvokeSimpleQuery("SELECT AdminID FROM solveren.AdminPrefs WHERE AdminID = '" + appSession.AdminId.ToString() + "'");
-            if (ok.Rows.Count == 0)
+            DataTable adminPrefs = ADOGateway.InvokeSimpleQuery("SELECT AdminID FROM solveren.AdminPrefs WHERE AdminID = '" + appSession.AdminId.ToString() + "'");
+            if (adminPrefs.Rows.Count == 0)
             {
                 ADOGateway.Execute("INSERT INTO solveren.AdminPrefs (AdminID) VALUES ('" + appSession.AdminId.ToString() + "')");
             }

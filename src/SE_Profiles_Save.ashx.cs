@@ -342,10 +342,10 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 //=================================================================================================
                 if (tmpScannerNode_win_ra.SelectSingleNode("NODE[@NAME='Scheduler']") == null)
                 {
-                    XmlElement exclParent = xmlConfig.CreateElement("NODE");
-                    exclParent.SetAttribute("NAME", "Scheduler");
-                    exclParent.SetAttribute("TYPE", "SUBNODE");
-                    tmpScannerNode_win_ra.AppendChild(exclParent);
+                    XmlElement schedParent = xmlConfig.CreateElement("NODE");
+                    schedParent.SetAttribute("NAME", "Scheduler");
+                    schedParent.SetAttribute("TYPE", "SUBNODE");
+                    tmpScannerNode_win_ra.AppendChild(schedParent);
                 }
                 XmlNode schedSubNode = tmpScannerNode_win_ra.SelectSingleNode("NODE[@NAME='Scheduler']");
                

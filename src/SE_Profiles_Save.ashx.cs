@@ -800,7 +800,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 {               
                     XmlElement tmpEnableNode = doc.CreateElement("NODE");
                     tmpEnableNode.SetAttribute("NAME", "Enable");
-                    tmpEnableNode.SetAttribute("VALUE", enable.ToString());
+                    tmpEnableNode.SetAttribute("VALUE", enable);
                     tmpEnableNode.SetAttribute("TYPE", "DWORD");
                     tmpProfileNodes.AppendChild(tmpEnableNode);
                 }
@@ -823,7 +823,7 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 if (enable != "na") {
                     XmlElement tmpEnableNode = doc.CreateElement("NODE");
                     tmpEnableNode.SetAttribute("NAME", "Enable");
-                    tmpEnableNode.SetAttribute("VALUE", enable.ToString());
+                    tmpEnableNode.SetAttribute("VALUE", enable);
                     tmpEnableNode.SetAttribute("TYPE", "DWORD");
                     tmpProfileNodes.AppendChild(tmpEnableNode);
                 }

@@ -658,10 +658,6 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 case "win_rtfs_ScanObjectTimeout":
                     keyValue = EBSCommonMethods.stringToHexConfigValue(keyValue);
                     break;
-                // Urlencoded values: decoded with every other value in buildFromPost
-                case "win_lg_CloudMail":
-                case "win_lg_CloudExclude":
-                    break;
                 // Handle Hex values
                 case "win_ra_RAClientInterval":
                 case "win_ra_RAClientPort":
@@ -692,10 +688,6 @@ namespace com.calsabex.plugins.external.kaseya.Webpages.SOLVEREN {
                 case "mac_rtfs_av_scan_archive_max_size":
                 case "mac_rtfs_av_scan_archive_timeout":
                     keyValue = EBSCommonMethods.encodeConfigValue(keyValue);
-                    break;
-                // OSX LiveGrid, url encoded: decoded with every other value in buildFromPost
-                case "mac_lg_user_mail":
-                case "mac_lg_samples_exclude":
                     break;
                 // OSX RemoteAdmin
                 case "mac_ra_racl_interval":
